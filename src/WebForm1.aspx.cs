@@ -30,10 +30,7 @@ namespace SqlAspNetToRENDAZA
 		{
 			this.sqlConnection1 = new SqlConnection();
 			this.sqlConnection1.ConnectionString = 
-				"Network Library=DBMSSOCN;" 
-				+ "Data Source=dbserver.example,1445;" 
-				+ "Initial Catalog=DBTest;"
-				+ "User ID=dbuser;Password=";;
+				System.Configuration.ConfigurationManager.AppSettings["sqlConnection1.ConnectionString"];
 			
 		}
 
