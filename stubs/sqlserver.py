@@ -28,10 +28,9 @@ def parse(kind, data):
 		name_end = pos + 1 + data[pos] * 2
 		name, pos = data[pos + 1:name_end].decode('utf-16-le'), name_end + 1  # then status flags
 		size, = struct.unpack('<H', data[pos + 8:pos + 10])  # after type, maximum length and collation
-		value = data[pos + 10:pos + 10 + size] if size != 0xFFFF else None
-		if value is not None:
-			value = value.decode('utf-16-le' if data[pos] in (0xE7, 0xEF) else 'cp1252')
-		pos += 10 + (size if value is not None else 0)
+		null = size == 0xFFFF
+		value = None if null else data[pos + 10:pos + 10 + size].decode('utf-16-le' if data[pos] in (0xE7, 0xEF) else 'cp1252')
+		pos += 10 + (0 if null else size)
 		values.append((name, value))
 	(_, statement), _, *params = values
 	return statement, {name.lstrip('@'): value for name, value in params}
@@ -54,8 +53,11 @@ def execute(statement, params):
 	for row in rows:
 		out += b'\xd1'
 		for value in row:
-			value = str(value).encode('utf-16-le') if value is not None else None
-			out += struct.pack('<H', len(value)) + value if value is not None else b'\xff\xff'
+			if value is None:
+				out += b'\xff\xff'
+			else:
+				value = str(value).encode('utf-16-le')
+				out += struct.pack('<H', len(value)) + value
 	return out + done(0x10, len(rows))
 
 
