@@ -72,6 +72,10 @@ namespace SqlAspNetToRENDAZA
 			{
 				TextBox1.Text = ex.Message;
 			}
+			finally
+			{
+				sqlConnection1.Close();
+			}
 
 
 		}
@@ -89,10 +93,16 @@ namespace SqlAspNetToRENDAZA
 			sqlCommand.Parameters["@Phone"].Value = TextBox4.Text;
 			sqlCommand.Parameters["@SUID"].Value = TextBox5.Text;
 			sqlConnection1.Open();
-			sqlCommand.ExecuteNonQuery();
-			TextBox1.Text = "Insertion has been made";
-			GetStudentInfo();
-			sqlConnection1.Close();
+			try
+			{
+				sqlCommand.ExecuteNonQuery();
+				TextBox1.Text = "Insertion has been made";
+				GetStudentInfo();
+			}
+			finally
+			{
+				sqlConnection1.Close();
+			}
 		}
 
 		private void Button3_Click(object sender, System.EventArgs e)
@@ -104,10 +114,16 @@ namespace SqlAspNetToRENDAZA
 				SqlParameter("@Original_Name", System.Data.SqlDbType.Char));
 			sqlCommand.Parameters["@Original_Name"].Value = TextBox3.Text;
 			sqlConnection1.Open();
-			sqlCommand.ExecuteNonQuery();
-			TextBox1.Text = "Deletion has been made";
-			GetStudentInfo();
-			sqlConnection1.Close();
+			try
+			{
+				sqlCommand.ExecuteNonQuery();
+				TextBox1.Text = "Deletion has been made";
+				GetStudentInfo();
+			}
+			finally
+			{
+				sqlConnection1.Close();
+			}
 		}
 		/// <summary>
 		/// Needs sqlConnection1 already open; the caller opens it and closes it afterwards. The

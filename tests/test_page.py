@@ -62,8 +62,10 @@ def test_insert_lists_each_student_on_its_own_line():
 	assert click('Button2', 'Bob', '5550000', '43') == ('Insertion has been made', listing)
 
 
-def test_connect_lists_the_rows():
-	assert click('Button1') == ('Connection Established', 'Ann /  5551234 /  42\r\nBob /  5550000 /  43\r\n')
+def test_connect_lists_the_rows_and_gives_its_connection_back():
+	for _ in range(2):
+		assert click('Button1') == ('Connection Established', 'Ann /  5551234 /  42\r\nBob /  5550000 /  43\r\n')
+	assert len(re.findall(':05A5 01 ', open('/proc/net/tcp').read())) == 1  # one pooled connection to the stand-in
 
 
 def test_delete_removes_every_row_with_the_name():
