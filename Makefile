@@ -5,7 +5,7 @@ $(DLL): src/WebForm1.aspx.cs
 	mcs -t:library -r:System.Web -r:System.Data -r:System.Configuration -out:$@ $<
 
 test: $(DLL)
-	python3 -m pytest -q tests
+	/usr/bin/python3 -m pytest -q tests
 
 run: $(DLL)
 	trap 'kill 0' INT TERM EXIT; python3 stubs/sqlserver.py src/Student.sql & $(MAKE) -s page
