@@ -131,10 +131,10 @@ namespace SqlAspNetToRENDAZA
 		/// </summary>
 		private void GetStudentInfo()
 		{
-			string sqlCommand = "SELECT * FROM Student";
+			string strCommand = "SELECT * FROM Student";
 			try
 			{
-				SqlCommand cmd = new SqlCommand(sqlCommand, sqlConnection1);
+				SqlCommand cmd = new SqlCommand(strCommand, sqlConnection1);
 				SqlDataReader reader = cmd.ExecuteReader();
 				// The box keeps its text across postbacks, so old rows are cleared before the new
 				// listing is appended.
@@ -156,7 +156,7 @@ namespace SqlAspNetToRENDAZA
 				TextBox2.Text += "\r\n**************************************";
 				TextBox2.Text += "\r\nREADING:";
 				TextBox2.Text += "\r\n  ERROR:" + ex.Message ;
-				TextBox2.Text += "\r\n  SQL  :" + sqlCommand;
+				TextBox2.Text += "\r\n  SQL  :" + strCommand;
 				TextBox2.Text += "\r\n**************************************";
 			}
 		}
